@@ -25,15 +25,11 @@ namespace UnityEngine {
 			this.height = height;
 			pixels = new uint[width * height];
 		}
-
-		public Color GetPixel(int x, int y) {
-			uint p = pixels[y * width + x];
-			return new Color((p >> 16 & 255) / 255f, (p >> 8 & 255) / 255f, (p & 255) / 255f, (p >> 24) / 255f);
-		}
 	}
 
 	public class Material {
-		Dictionary<int, RenderTexture> textures = new Dictionary<int, RenderTexture>();
+		// What SetTexture set, for the host to read.
+		public Dictionary<int, RenderTexture> textures = new Dictionary<int, RenderTexture>();
 
 		public bool SetPass(int pass) {
 			return true;
@@ -41,12 +37,6 @@ namespace UnityEngine {
 
 		public void SetTexture(int nameID, RenderTexture value) {
 			textures[nameID] = value;
-		}
-
-		public RenderTexture GetTexture(int nameID) {
-			RenderTexture value;
-			textures.TryGetValue(nameID, out value);
-			return value;
 		}
 	}
 

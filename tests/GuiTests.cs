@@ -28,7 +28,7 @@ public class GuiTests {
 		Assert.Equal(4096, texture.width);
 		Assert.Equal(4096, texture.height);
 		Assert.Equal(FilterMode.Point, texture.filterMode);
-		Assert.Same(texture, host.renderer.MaterialX.GetTexture(0));
+		Assert.Same(texture, host.renderer.MaterialX.textures[0]);
 		string screen = host.Run("wait 1");
 		Assert.Contains("Position: 128, 128, 128", screen);
 		Assert.Contains("Direction: 0, 0, 1", screen);

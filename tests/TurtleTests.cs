@@ -14,31 +14,35 @@ public class TurtleTests {
 		return turtle;
 	}
 
+	uint Pixel(int x, int y) {
+		return texture.pixels[y * 4096 + x];
+	}
+
 	[Theory]
-	[InlineData("^", 1, 1, 1)]
-	[InlineData("b^", 1, 1, 0)]
-	[InlineData("g^", 1, 0, 1)]
-	[InlineData("gb^", 1, 0, 0)]
-	[InlineData("r^", 0, 1, 1)]
-	[InlineData("rb^", 0, 1, 0)]
-	[InlineData("rg^", 0, 0, 1)]
-	[InlineData("rgb^", 0, 0, 0)]
-	public void ADotTakesTheColourOfTheChannelsOn(string program, float r, float g, float b) {
+	[InlineData("^", 0xffffffffu)]
+	[InlineData("b^", 0xffffff00u)]
+	[InlineData("g^", 0xffff00ffu)]
+	[InlineData("gb^", 0xffff0000u)]
+	[InlineData("r^", 0xff00ffffu)]
+	[InlineData("rb^", 0xff00ff00u)]
+	[InlineData("rg^", 0xff0000ffu)]
+	[InlineData("rgb^", 0xff000000u)]
+	public void ADotTakesTheColourOfTheChannelsOn(string program, uint argb) {
 		Make(program).Play(program.Length);
 		// Layer 128 is the tile in column 0, row 8.
-		Assert.Equal(new Color(r, g, b, 1), texture.GetPixel(128, 128 + 8 * 256));
+		Assert.Equal(argb, Pixel(128, 128 + 8 * 256));
 	}
 
 	[Fact]
 	public void StepsStampEachLayerInItsTileAndWrapAroundTheCube() {
 		Turtle turtle = Make("^");
 		turtle.Play(128);
-		Assert.Equal(Color.white, texture.GetPixel(128 + 2 * 256, 128 + 8 * 256));
-		Assert.Equal(Color.white, texture.GetPixel(128 + 15 * 256, 128 + 15 * 256));
-		Assert.Equal(new Color(0, 0, 0, 0), texture.GetPixel(128, 128));
+		Assert.Equal(0xffffffffu, Pixel(128 + 2 * 256, 128 + 8 * 256));
+		Assert.Equal(0xffffffffu, Pixel(128 + 15 * 256, 128 + 15 * 256));
+		Assert.Equal(0u, Pixel(128, 128));
 		Assert.Equal(new Vector3(128, 128, 0), turtle.Position);
 		turtle.Play(1);
-		Assert.Equal(Color.white, texture.GetPixel(128, 128));
+		Assert.Equal(0xffffffffu, Pixel(128, 128));
 	}
 
 	// Each symbol 18 times makes 90 degrees; a roll shows in the turn after it.
