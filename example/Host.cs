@@ -48,8 +48,8 @@ public class Host {
 		Send("OnGUI");
 	}
 
-	void Mouse(string x, string y, bool down) {
-		Input.leftButton = down;
+	void Press(string x, string y) {
+		Input.leftButton = true;
 		Input.mousePosition = new Vector3(float.Parse(x), Screen.height - float.Parse(y), 0);
 	}
 
@@ -63,7 +63,7 @@ public class Host {
 		string[] w = line.Split(' ');
 		switch (w[0]) {
 		case "click":
-			Mouse(w[1], w[2], true);
+			Press(w[1], w[2]);
 			GUI.click = new Vector2(float.Parse(w[1]), float.Parse(w[2]));
 			Frame();
 			Release();
@@ -74,9 +74,9 @@ public class Host {
 			Frame();
 			break;
 		case "drag":
-			Mouse(w[1], w[2], true);
+			Press(w[1], w[2]);
 			Frame();
-			Mouse(w[3], w[4], true);
+			Press(w[3], w[4]);
 			Frame();
 			Release();
 			break;
