@@ -128,7 +128,7 @@ public class TurtleRenderer : MonoBehaviour {
 				GL.Vertex3((4096f / 2f / 32f), (4096f / 2f / 32f), z);
 				
 				s = ns;
-				z += 1.0f;
+				z += 0.5f;
 			}
 			
 			t = nt;

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the engine's (Unity's) render textures, materials and GL, with only the members that
  * src/ calls. It is no renderer: a RenderTexture is a plain array of pixels that GL.Clear fills and
- * that each GL.LINES pair stamps at its first vertex; GL.QUADS draw nothing.
+ * that each GL.LINES pair stamps at its first vertex; GL.QUADS draw nothing and only keep their
+ * vertices.
  */
 using System;
 using System.Collections.Generic;
@@ -49,6 +50,8 @@ namespace UnityEngine {
 		// The pixel matrix as the left, right, bottom and top edges of the render target.
 		static float[] matrix = { 0, 1, 0, 1 };
 		static Stack<float[]> saved = new Stack<float[]>();
+		// The vertices of the last GL.QUADS, for the tests to read.
+		public static List<Vector3> quadVertices = new List<Vector3>();
 
 		static uint Pack(UnityEngine.Color c) {
 			return (uint)(c.a * 255 + 0.5f) << 24 | (uint)(c.r * 255 + 0.5f) << 16 | (uint)(c.g * 255 + 0.5f) << 8 | (uint)(c.b * 255 + 0.5f);
@@ -72,6 +75,9 @@ namespace UnityEngine {
 		public static void Begin(int mode) {
 			GL.mode = mode;
 			vertices = 0;
+			if (mode == QUADS) {
+				quadVertices.Clear();
+			}
 		}
 
 		public static void End() {
@@ -87,6 +93,9 @@ namespace UnityEngine {
 
 		public static void Vertex3(float x, float y, float z) {
 			RenderTexture t = RenderTexture.active;
+			if (mode == QUADS) {
+				quadVertices.Add(new Vector3(x, y, z));
+			}
 			if (mode != LINES || vertices++ % 2 != 0 || t == null) {
 				return;
 			}

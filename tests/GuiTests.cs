@@ -219,11 +219,15 @@ public class GuiTests {
 	}
 
 	[Fact]
-	public void TheLayerViewLeavesTheTextureAsDrawn() {
+	public void TheLayerViewIsACubeOfQuadsAndLeavesTheTextureAsDrawn() {
 		host.Run("type 20 210 ^");
 		host.Run("click 110 335");
 		uint[] drawn = (uint[])host.renderer.textureZ.pixels.Clone();
 		host.Run("wait 1");
 		Assert.Equal(drawn, host.renderer.textureZ.pixels);
+		// 256 layers of 128 by 128 units, stacked as deep as they are wide around the origin.
+		Assert.Equal(256 * 4, GL.quadVertices.Count);
+		Assert.Equal(new Vector3(-64, 64, -64), GL.quadVertices[0]);
+		Assert.Equal(new Vector3(64, 64, 63.5f), GL.quadVertices[256 * 4 - 1]);
 	}
 }
