@@ -435,10 +435,10 @@ public class Turtle
 
                 //Program.Length > 0 is always true
                 //so the program wraps around
-                NextInstructionPointer = InstructionPointer + 1;
-
                 if (InstructionPointer >= len)
                     InstructionPointer = InstructionPointer % len;
+
+                NextInstructionPointer = InstructionPointer + 1;
 
                 Repeat = NextRepeat;
                 NextRepeat = 1;

@@ -78,6 +78,11 @@ public class GuiTests {
 		Assert.Contains("Position: 128, 128, 176", screen);
 		Assert.Contains("Button (10, 330, 90, 20) Play", screen);
 		Assert.Contains("Position: 128, 128, 176", host.Run("wait 2"));
+		// Each '=' here jumps about 10^8 ahead, and the pointer still wraps and runs on.
+		host.Run("type 930 145 10000");
+		host.Run("type 20 210 -*=");
+		host.Run("click 20 335");
+		Assert.Contains("Button (10, 330, 190, 20) Stop", host.Run("wait 30"));
 	}
 
 	[Fact]
