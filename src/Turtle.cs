@@ -46,7 +46,7 @@ public class Turtle
                 tapeStates = 1;
             }
             for (int i = 0; i < Tape.Length; i++) {
-               if (Tape[i] >= tapeStates) {
+                if (Tape[i] >= tapeStates) {
                     Tape[i] = Tape[i] % tapeStates;
                 }
             }
@@ -163,7 +163,7 @@ public class Turtle
 
         ClearTexture ();
     }
-           
+
     /// <summary>
     /// Target of all drawing; it is bound only while Play or ClearTexture runs.
     /// </summary>

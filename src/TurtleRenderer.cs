@@ -140,15 +140,15 @@ public class TurtleRenderer : MonoBehaviour {
 	
 	void OnGUI() {
 		if (!shareDialog) {	
-							GUI.Box(new Rect(Screen.width - 105, 5, 100, Screen.height - 10), "Tape");
-							if (GUI.Button(new Rect(Screen.width - 100, 25, 90, 20), "Clear")) {
+			GUI.Box(new Rect(Screen.width - 105, 5, 100, Screen.height - 10), "Tape");
+			if (GUI.Button(new Rect(Screen.width - 100, 25, 90, 20), "Clear")) {
 				turtle.ClearTape();
 			}
-							if (GUI.Button(new Rect(Screen.width - 100, 50, 90, 20), "Randomize")) {
+			if (GUI.Button(new Rect(Screen.width - 100, 50, 90, 20), "Randomize")) {
 				turtle.RandomizeTape();
 			}
-							GUI.Label(new Rect(Screen.width - 100, 75, 90, 20), !invalidTapeLength ? "Tape Length:" : "Tape Length:(!)");
-							string tmpTapeLength = GUI.TextField(new Rect(Screen.width - 100, 95, 90, 20), tapeLength);
+			GUI.Label(new Rect(Screen.width - 100, 75, 90, 20), !invalidTapeLength ? "Tape Length:" : "Tape Length:(!)");
+			string tmpTapeLength = GUI.TextField(new Rect(Screen.width - 100, 95, 90, 20), tapeLength);
 			if (tmpTapeLength != tapeLength) {
 				int num;
 				if (int.TryParse(tmpTapeLength, out num)) {
@@ -163,8 +163,8 @@ public class TurtleRenderer : MonoBehaviour {
 				}
 				tapeLength = tmpTapeLength;
 			}
-							GUI.Label(new Rect(Screen.width - 100, 120, 90, 20), !invalidTapeStates ? "Tape States:" : "Tape States:(!)");
-							string tmpTapeStates = GUI.TextField(new Rect(Screen.width - 100, 140, 90, 20), tapeStates);
+			GUI.Label(new Rect(Screen.width - 100, 120, 90, 20), !invalidTapeStates ? "Tape States:" : "Tape States:(!)");
+			string tmpTapeStates = GUI.TextField(new Rect(Screen.width - 100, 140, 90, 20), tapeStates);
 			if (tmpTapeStates != tapeStates) {
 				int num;
 				if (int.TryParse(tmpTapeStates, out num)) {
@@ -284,7 +284,7 @@ public class TurtleRenderer : MonoBehaviour {
 					}
 				}
 			}
-							GUI.Label(new Rect(35, 355, 100, 20), "Speed: " + speed + "x");
+			GUI.Label(new Rect(35, 355, 100, 20), "Speed: " + speed + "x");
 			if (speed < 10000) {
 				if (GUI.Button(new Rect(180, 355, 20, 20), "+")) {
 					if (speed == 1) {
@@ -305,17 +305,17 @@ public class TurtleRenderer : MonoBehaviour {
 				turtle.ClearTexture();
 			}
 			
-				GUI.Box(new Rect(5, 410, 200, 50), "Other");
-				if (GUI.Button(new Rect(10, 435, 90, 20), "Randomize")) {
-					turtle.TapeSize = Random.Range(1, 10);
-					turtle.TapeStates = Random.Range(2, 20);
-					turtle.RandomProgram(Random.Range(50, 2000));
-					turtle.ClearTape();
-					tapeLength = turtle.TapeSize.ToString();
-					tapeStates = turtle.TapeStates.ToString();
-				}
+			GUI.Box(new Rect(5, 410, 200, 50), "Other");
+			if (GUI.Button(new Rect(10, 435, 90, 20), "Randomize")) {
+				turtle.TapeSize = Random.Range(1, 10);
+				turtle.TapeStates = Random.Range(2, 20);
+				turtle.RandomProgram(Random.Range(50, 2000));
+				turtle.ClearTape();
+				tapeLength = turtle.TapeSize.ToString();
+				tapeStates = turtle.TapeStates.ToString();
+			}
 			if (!shareDialog) {
-					if (GUI.Button(new Rect(105, 435, 95, 20), "Share")) {
+				if (GUI.Button(new Rect(105, 435, 95, 20), "Share")) {
 					shareDialog = true;
 					helpDialog = false;
 					simulate = false;
@@ -349,9 +349,9 @@ public class TurtleRenderer : MonoBehaviour {
 				}
 			}
 		} else {
-							GUI.Box(new Rect(Screen.width / 2f - 340 / 2, Screen.height / 2f - 78, 340, 155), "Share");
-							GUI.Label(new Rect(Screen.width / 2f - 165, Screen.height / 2f - 58, 330, 32), "Sharing the link below, or paste a link to load it:");
-							progOnly = GUI.TextArea(new Rect(Screen.width / 2f - 165, Screen.height / 2f - 38, 330, 86), progOnly);
+			GUI.Box(new Rect(Screen.width / 2f - 340 / 2, Screen.height / 2f - 78, 340, 155), "Share");
+			GUI.Label(new Rect(Screen.width / 2f - 165, Screen.height / 2f - 58, 330, 32), "Sharing the link below, or paste a link to load it:");
+			progOnly = GUI.TextArea(new Rect(Screen.width / 2f - 165, Screen.height / 2f - 38, 330, 86), progOnly);
 			if (GUI.Button(new Rect(Screen.width / 2f - 83, Screen.height / 2f + 53, 80, 20), "Load")) {
 				string test = "?p=";
 				int index = progOnly.IndexOf(test);
