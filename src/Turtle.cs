@@ -90,13 +90,13 @@ public class Turtle
     public string Serialize ()
     {
         System.IO.MemoryStream mem = new System.IO.MemoryStream ();
-        System.IO.BinaryWriter br = new System.IO.BinaryWriter (mem);
+        System.IO.BinaryWriter bw = new System.IO.BinaryWriter (mem);
 
-        br.Write (Program);
+        bw.Write (Program);
         // The casts keep only the low 16 bits; Load clamps what it reads to 1..10000.
-        br.Write ((ushort)TapeSize);
-        br.Write ((ushort)TapeStates);
-        br.Flush ();
+        bw.Write ((ushort)TapeSize);
+        bw.Write ((ushort)TapeStates);
+        bw.Flush ();
 
         byte[] arr = mem.ToArray ();
         Debug.Log ("Uncompressed: " + arr.Length);
