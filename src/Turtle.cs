@@ -116,19 +116,17 @@ public class Turtle
     {
         Reset ();
         try {
-            string program;
             byte[] arr = Convert.FromBase64String (str);
             arr = CLZF2.Decompress (arr);
 
             System.IO.MemoryStream mem = new System.IO.MemoryStream (arr);
             System.IO.BinaryReader br = new System.IO.BinaryReader (mem);
-            program = br.ReadString ();
-            Program = program;
+            Program = br.ReadString ();
 
             // Program is set before the tape settings, and TapeSize resizes the tape that Reset
             // has just zeroed, so every cell starts at 0.
-            TapeSize = Mathf.Max(Mathf.Min ((int)br.ReadUInt16 (), 10000),1);
-            TapeStates = Mathf.Max(Mathf.Min ((int)br.ReadUInt16 (), 10000),1);
+            TapeSize = Mathf.Max(Mathf.Min (br.ReadUInt16 (), 10000),1);
+            TapeStates = Mathf.Max(Mathf.Min (br.ReadUInt16 (), 10000),1);
         } catch {
             Program = string.Empty;
             TapeSize = 10;
