@@ -314,7 +314,7 @@ public class Turtle
 
         VertexColour.SetPass (0);
 
-        GL.LoadPixelMatrix (0u, 4096, 0u, 4096); // 2D with pixels
+        GL.LoadPixelMatrix (0, 4096, 0, 4096); // 2D with pixels
         GL.Begin (GL.LINES);
 
         // Rotations only update Orientation. Direction is recomputed on the next '^' or at the end
@@ -459,8 +459,7 @@ public class Turtle
         RenderTexture.active = textureZ;
         // Clears colour only, to transparent black, so undrawn pixels have zero alpha while black
         // dots keep full alpha.
-        Color c; c.a = 0; c.r = 0; c.g = 0; c.b = 0;
-        GL.Clear(false, true, c);
+        GL.Clear(false, true, new Color (0, 0, 0, 0));
         RenderTexture.active = null;
     }
 
