@@ -13,7 +13,7 @@ public class TurtleRenderer : MonoBehaviour {
 	private bool shareDialog = false;
 	private Vector2 tapeScrollPosition = Vector2.zero;
 	private bool helpDialog = false;
-	private string progOnly = string.Empty;
+	private string shareLink = string.Empty;
 	
 	public Material MaterialX;
 	public float Scale = 1f / 32f;
@@ -319,7 +319,7 @@ public class TurtleRenderer : MonoBehaviour {
 					shareDialog = true;
 					helpDialog = false;
 					simulate = false;
-					progOnly = turtle.Serialize();
+					shareLink = turtle.Serialize();
 				}
 			}
 			
@@ -351,19 +351,19 @@ public class TurtleRenderer : MonoBehaviour {
 		} else {
 			GUI.Box(new Rect(Screen.width / 2f - 340 / 2, Screen.height / 2f - 78, 340, 155), "Share");
 			GUI.Label(new Rect(Screen.width / 2f - 165, Screen.height / 2f - 58, 330, 32), "Sharing the link below, or paste a link to load it:");
-			progOnly = GUI.TextArea(new Rect(Screen.width / 2f - 165, Screen.height / 2f - 38, 330, 86), progOnly);
+			shareLink = GUI.TextArea(new Rect(Screen.width / 2f - 165, Screen.height / 2f - 38, 330, 86), shareLink);
 			if (GUI.Button(new Rect(Screen.width / 2f - 83, Screen.height / 2f + 53, 80, 20), "Load")) {
 				string test = "?p=";
-				int index = progOnly.IndexOf(test);
+				int index = shareLink.IndexOf(test);
 				if (index >= 0) {
-					Load(progOnly.Substring(index + test.Length));
+					Load(shareLink.Substring(index + test.Length));
 				}
 				shareDialog = false;
-				progOnly = string.Empty;
+				shareLink = string.Empty;
 			}
 			if (GUI.Button(new Rect(Screen.width / 2f + 3, Screen.height / 2f + 53, 80, 20), "Close")) {
 				shareDialog = false;
-				progOnly = string.Empty;
+				shareLink = string.Empty;
 			}
 		}
 	}
