@@ -353,10 +353,10 @@ public class TurtleRenderer : MonoBehaviour {
 			GUI.Label(new Rect(Screen.width / 2f - 165, Screen.height / 2f - 58, 330, 32), "Sharing the link below, or paste a link to load it:");
 			shareLink = GUI.TextArea(new Rect(Screen.width / 2f - 165, Screen.height / 2f - 38, 330, 86), shareLink);
 			if (GUI.Button(new Rect(Screen.width / 2f - 83, Screen.height / 2f + 53, 80, 20), "Load")) {
-				string test = "?p=";
-				int index = shareLink.IndexOf(test);
+				string query = "?p=";
+				int index = shareLink.IndexOf(query);
 				if (index >= 0) {
-					Load(shareLink.Substring(index + test.Length));
+					Load(shareLink.Substring(index + query.Length));
 				}
 				shareDialog = false;
 				shareLink = string.Empty;
